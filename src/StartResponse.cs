@@ -58,6 +58,11 @@ namespace Ixdavo.Setup
         [DataMember(Name = "expires")] public string Expires;
     }
 
+    public enum SetupErrorKind
+    {
+        Other, Network, Server, Download
+    }
+
     public sealed class SetupException : Exception
     {
         /// <summary>
